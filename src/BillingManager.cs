@@ -4,7 +4,7 @@ using Kongregate;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Purchasing;
-using UnityEngine.Purchasing.Security;
+using Utils.MiniJSON;
 using Fabric.Crashlytics;
 using DriftwoodIsland.Logic;
 

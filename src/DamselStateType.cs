@@ -1,0 +1,8 @@
+public enum DamselStateType
+{
+    None,
+    Active,
+    Waiting,
+    Reset,
+    Finished
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace DriftwoodIsland
+{
+	public class BuildView : MonoBehaviour
+	{
+		public BuildHandleView HandleView;
+	}
+}

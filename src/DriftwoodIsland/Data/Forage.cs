@@ -1,0 +1,7 @@
+namespace DriftwoodIsland.Data
+{
+	public class Forage : Location
+	{
+		public ItemAmount ItemAmount;
+	}
+}

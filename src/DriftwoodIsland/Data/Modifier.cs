@@ -1,0 +1,12 @@
+namespace DriftwoodIsland.Data
+{
+	public class Modifier
+	{
+		public float Current;
+
+		public Change Add()
+		{
+			return new Change(Current, 0f);
+		}
+	}
+}

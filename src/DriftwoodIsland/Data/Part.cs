@@ -1,0 +1,7 @@
+namespace DriftwoodIsland.Data
+{
+	public class Part : Item
+	{
+		public PartType Type;
+	}
+}

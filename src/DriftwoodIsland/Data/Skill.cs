@@ -1,0 +1,8 @@
+namespace DriftwoodIsland.Data
+{
+	public class Skill
+	{
+		public SkillType Type;
+		public float Current;
+	}
+}

@@ -1,0 +1,11 @@
+namespace DriftwoodIsland.Data
+{
+	public enum SkillType
+	{
+		Exploration,
+		Fight,
+		Business,
+		Fish,
+		Digging
+	}
+}

@@ -1,0 +1,8 @@
+namespace DriftwoodIsland.Data
+{
+	public class Story : Base
+	{
+		public Enemy Enemy;
+		public Garden Garden;
+	}
+}

@@ -1,0 +1,7 @@
+namespace DriftwoodIsland.Data
+{
+	public class Tutorial
+	{
+		public bool Enabled;
+	}
+}

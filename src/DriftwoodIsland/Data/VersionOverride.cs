@@ -1,0 +1,8 @@
+namespace DriftwoodIsland.Data
+{
+	public class VersionOverride
+	{
+		public bool UseHalfRushCost;
+		public float HalfRushCost;
+	}
+}

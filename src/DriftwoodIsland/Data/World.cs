@@ -1,0 +1,8 @@
+namespace DriftwoodIsland.Data
+{
+	public class World
+	{
+		public bool UseParts;
+		public BottleEffect BottleEffect = new BottleEffect();
+	}
+}

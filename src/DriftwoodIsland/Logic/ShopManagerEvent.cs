@@ -1,0 +1,8 @@
+using UnityEngine.Events;
+
+namespace DriftwoodIsland.Logic
+{
+	public class ShopManagerEvent : UnityEvent<CostGain>
+	{
+	}
+}
