@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using DriftwoodIsland;
@@ -23,6 +24,7 @@ public static class Scene
     public static TextMeshProUGUI Boot(string dataRoot = null)
     {
         Engine.Reset();
+        CultureInfo.CurrentUICulture = CultureInfo.GetCultureInfo("en-US");
         Engine.DataRoot = dataRoot ?? NewDataRoot();
         // A new process: the static state of the game's classes begins anew.
         foreach (var type in new[] { typeof(GlobalSettings), typeof(DamselManager), typeof(Game), typeof(ShopManager) })
