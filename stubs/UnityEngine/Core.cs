@@ -171,8 +171,8 @@ namespace UnityEngine
 
     /// <summary>
     /// The stand-in's own driver. Run plays frames of simulated time (FrameSeconds each), Reset
-    /// drops the scene and the stand-ins' state as a new start of the program would, and
-    /// DataRoot holds persistentDataPath and temporaryCachePath.
+    /// drops the scene, the time and the loaded PlayerPrefs as a new start of the program would,
+    /// and DataRoot holds persistentDataPath and temporaryCachePath.
     /// </summary>
     public static class Engine
     {
@@ -198,11 +198,6 @@ namespace UnityEngine
             Time.time = 0f;
             Time.frameCount = 0;
             PlayerPrefs.prefs = null;
-            Purchasing.FakeStore.approved.Clear();
-            PlayfabConnection.TitleData = new Dictionary<string, string>();
-            Kongregate.Analytics.Instance = new Kongregate.Analytics();
-            Facebook.Unity.FB.Purchases.Clear();
-            Fabric.Crashlytics.Crashlytics.Logs.Clear();
         }
 
         /// <summary>
