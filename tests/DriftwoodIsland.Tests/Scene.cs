@@ -4,10 +4,12 @@ using System.Globalization;
 using System.IO;
 using System.Reflection;
 using DriftwoodIsland;
+using DriftwoodIsland.Data;
 using DriftwoodIsland.Logic;
 using Kongregate;
 using TMPro;
 using UnityEngine;
+using UnityEngine.Events;
 using Xunit;
 
 // The game keeps static state (Collection, GlobalSettings, Localization): one test at a time.
@@ -38,13 +40,28 @@ public static class Scene
         Engine.Reset();
         CultureInfo.CurrentUICulture = CultureInfo.GetCultureInfo("en-US");
         Engine.DataRoot = dataRoot ?? NewDataRoot();
-        // A new process: the static state of the game's classes begins anew.
-        foreach (var type in new[] { typeof(GlobalSettings), typeof(DamselManager), typeof(Game), typeof(ShopManager) })
-            type.TypeInitializer.Invoke(null, null);
-        typeof(BillingManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        // A new process: the game's static state as its static constructors leave it.
+        foreach (var field in new[] { "valuesSwrve", "valuesPlayfab" })
+            Array.Fill((int[])Static(typeof(GlobalSettings), field).GetValue(null), -1);
+        Static(typeof(GlobalSettings), "valuesABTest").SetValue(null, new string('x', 32).ToCharArray());
+        Static(typeof(BillingManager), "_instance").SetValue(null, null);
+        GlobalSettings.customStrings.Clear();
+        GlobalSettings.OnUpdate = new UnityEvent();
+        Localization.OnUpdate = new UnityEvent();
+        Game.OnGameChanged = new UnityEvent<bool>();
+        DamselManager.onStateChange = new DamselStateEvent();
+        DamselManager.onStageChange = new DamselStageEvent();
+        ShopManager.onBuy = new ShopManagerEvent();
+        BuildManager.OnBeforeWork = new UnityEvent<Build, List<Person>>();
+        GlobalSettings.Load();
         beforeScene?.Invoke();
         var title = Program.CreateScene();
         Engine.Run(1f);
         return title;
+    }
+
+    static FieldInfo Static(Type type, string name)
+    {
+        return type.GetField(name, BindingFlags.NonPublic | BindingFlags.Static);
     }
 }

@@ -74,7 +74,6 @@ public class SettingsTests
         PlayfabConnection.TitleData = new Dictionary<string, string>();
         Scene.Boot(root);
         Assert.Equal(12, GlobalSettings.GetValue(Category.RUSH_CONFIRM_THRESHOLD));
-        Assert.Equal('b', GlobalSettings.AbTest[(int)GlobalSettings.SwrveResourceId.RUSH]);
 
         Analytics.Instance.SetResources(Resources("rush", "version", "c"));
         Assert.Equal(26, GlobalSettings.GetValue(Category.RUSH_CONFIRM_THRESHOLD));

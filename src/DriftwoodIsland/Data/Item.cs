@@ -20,11 +20,6 @@ namespace DriftwoodIsland.Data
 			Debug.Log(string.Format("{0} {1} {2}: now {3} ({4} {5})", type, Id, change.current, Amount.Current, context, contextId));
 		}
 
-		public ItemModifier Missing()
-		{
-			throw new System.NotImplementedException("[economy]");
-		}
-
 		/// <summary>
 		/// The part of the modifier's cost the stock cannot pay, as a negative change of this item (0
 		/// when the stock is enough). For example, stock 30 and a cost of -50 give -20.

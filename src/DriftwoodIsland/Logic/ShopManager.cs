@@ -833,7 +833,7 @@ namespace DriftwoodIsland.Logic
 				{
 					if (!CanPay(modifier))
 					{
-						var missing = modifier.Item.Missing();
+						var missing = modifier.Item.Missing(modifier);
 						var requirement = Requires(missing);
 						// The modifier is narrowed to just the shortfall, so later layers and the
 						// queue count only what is missing, not the full cost.
