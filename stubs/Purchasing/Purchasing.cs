@@ -1,7 +1,8 @@
 // Billing stand-in for Unity IAP (UnityEngine.Purchasing). Initialize answers with the products the
-// builder holds, as sold on GooglePlay. Every purchase answers unpaid (OnPurchaseFailed) unless a
+// builder holds, as sold on GooglePlay. A purchase is answered on the next frame: unpaid (OnPurchaseFailed) unless a
 // test's own call to FakeStore.Approve allowed that one purchase; then ProcessPurchase gets the
 // product with a receipt in the store's format, which stays pending until it is confirmed.
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
@@ -98,6 +99,7 @@ namespace UnityEngine.Purchasing
         public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
         {
             var store = new FakeStore { listener = listener, products = new ProductCollection { all = builder.products.ToArray() } };
+            store.runner = new GameObject("FakeStore").AddComponent<MonoBehaviour>();
             listener.OnInitialized(store, store);
         }
     }
@@ -107,6 +109,7 @@ namespace UnityEngine.Purchasing
         internal static readonly List<string> approved = new List<string>();
         static int transactions;
         internal IStoreListener listener;
+        internal MonoBehaviour runner;
 
         public ProductCollection products { get; internal set; }
 
@@ -117,11 +120,17 @@ namespace UnityEngine.Purchasing
 
         public void InitiatePurchase(string productId)
         {
+            runner.StartCoroutine(Answer(productId));
+        }
+
+        IEnumerator Answer(string productId)
+        {
+            yield return null;
             var product = products.WithID(productId);
             if (!approved.Remove(productId))
             {
                 listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined);
-                return;
+                yield break;
             }
             product.transactionID = "GPA." + (++transactions);
             var json = JsonConvert.SerializeObject(new { orderId = product.transactionID, productId = product.definition.storeSpecificId, purchaseState = 0 });
