@@ -14,6 +14,11 @@ namespace DriftwoodIsland
 		public DamselTimer damselTimer;
 		public List<string> Shown = new List<string>();
 
+		void Awake()
+		{
+			DamselManager.onStateChange.AddListener(damselTimer.Show);
+		}
+
 		public Transform GetContent()
 		{
 			return transform;
