@@ -25,7 +25,7 @@ namespace DriftwoodIsland
 			Hourglass.Check(playfab.ServerTime);
 			Debug.Log("clock checked: " + Hourglass.ProjectedNow.ToString("u"));
 
-			SocialManager.Register(playfab);
+			SocialManager.Register(playfab, new KongregateConnection((product, verified) => BillingManager.instance.OnVerifyReceipt((BillingProduct)product, verified)));
 			GlobalSettings.ParsePlayfab(PlayfabConnection.TitleData);
 			AnalyticsManager.Init(Kongregate.Analytics.Instance);
 
@@ -41,6 +41,7 @@ namespace DriftwoodIsland
 			Game.OnGameChanged.Invoke(true);
 
 			ShopManager.instance.Load();
+			BillingManager.instance.TryToRedeem();
 		}
 	}
 }

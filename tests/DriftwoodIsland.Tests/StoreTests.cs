@@ -21,12 +21,6 @@ public class StoreTests
         return answers;
     }
 
-    static void RegisterKongregate()
-    {
-        SocialManager.Register(SocialManager.GetConnection<PlayfabConnection>(),
-            new KongregateConnection((product, verified) => Billing.OnVerifyReceipt((BillingProduct)product, verified)));
-    }
-
     [Fact]
     public void StoreHoldsTheProductsAndFindsThemEveryWay()
     {
@@ -54,6 +48,8 @@ public class StoreTests
         var answers = Answers();
         var playfab = SocialManager.GetConnection<PlayfabConnection>();
         playfab.CanSave = false;
+        // Without the Kongregate connection the store's answer is final.
+        SocialManager.Register(playfab);
 
         Billing.Purchase("gems.first");
         Billing.Purchase("gems.second");
@@ -84,7 +80,6 @@ public class StoreTests
     public void KongregateReceiptsStayUnverifiedAndPendingUntilRedeemed()
     {
         Scene.Boot();
-        RegisterKongregate();
         var answers = Answers();
         FakeStore.Approve("gems.first");
         Billing.Purchase("gems.first");
