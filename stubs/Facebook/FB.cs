@@ -8,9 +8,9 @@ namespace Facebook.Unity
     {
         public static readonly List<string> Purchases = new List<string>();
 
-        public static void LogPurchase(float logPurchase, string currency, Dictionary<string, object> parameters)
+        public static void LogPurchase(float price, string currency, Dictionary<string, object> parameters)
         {
-            var entry = string.Format("{0} {1} {2}", logPurchase, currency, string.Join(",", parameters.Values));
+            var entry = string.Format("{0} {1} {2}", price, currency, string.Join(",", parameters.Values));
             Purchases.Add(entry);
             Debug.Log("facebook: purchase " + entry);
         }
