@@ -27,7 +27,6 @@ namespace DriftwoodIsland
 		public void UpdateFogOfWar()
 		{
 			Debug.Log("fog of war updated");
-			Refresh();
 		}
 
 		public void Refresh()

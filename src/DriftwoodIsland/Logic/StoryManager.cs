@@ -26,7 +26,7 @@ namespace DriftwoodIsland.Logic
 		{
 			foreach (var book in books.ToList())
 			{
-				if (book.HasInteruptable && interuptables.Any(check => check(book)))
+				if (interuptables.Any(check => check(book)))
 				{
 					Close(book, "interrupted");
 				}
