@@ -3,7 +3,7 @@ using DriftwoodIsland.Data;
 using UnityEngine;
 
 /// <summary>
-/// Grants the value packs that the settings offer when one is bought.
+/// Grants the value packs that the settings offer when one is bought; the offer follows the settings.
 /// </summary>
 public class ValuePackManager : MonoBehaviour
 {
@@ -14,6 +14,7 @@ public class ValuePackManager : MonoBehaviour
     void Awake()
     {
         instance = this;
+        GlobalSettings.OnUpdate.AddListener(Refresh);
     }
 
     /// <summary>

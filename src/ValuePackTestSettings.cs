@@ -13,7 +13,34 @@ public class ValuePackTestSettings
     {
         get
         {
-            return new ValuePackTestSettings { packs = { "valuepack_first", "valuepack_first_discount" } };
+            return new ValuePackTestSettings
+            {
+                packs =
+                {
+                    "valuepack_first",
+                    "valuepack_first_discount",
+                    "valuepack_first_weak",
+                    "valuepack_first_weak_discount",
+                    "valuepack_second",
+                    "valuepack_second_discount",
+                    "valuepack_third",
+                    "valuepack_third_discount",
+                    "valuepack_fourth",
+                    "valuepack_fourth_discount",
+                    "valuepack_fifth",
+                    "valuepack_fifth_discount",
+                    "valuepack_sixth",
+                    "valuepack_sixth_discount",
+                    "valuepack_seventh",
+                    "valuepack_seventh_discount",
+                    "valuepack_eighth",
+                    "valuepack_eighth_discount",
+                    "valuepack_ninth",
+                    "valuepack_ninth_discount",
+                    "valuepack_ninth_weak",
+                    "valuepack_ninth_weak_discount"
+                }
+            };
         }
     }
 }

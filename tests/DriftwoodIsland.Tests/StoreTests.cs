@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using DriftwoodIsland;
 using DriftwoodIsland.Data;
 using DriftwoodIsland.Logic;
@@ -24,7 +25,10 @@ public class StoreTests
     [Fact]
     public void StoreHoldsTheProductsAndFindsThemEveryWay()
     {
-        Scene.Boot();
+        // PlayFab's value-pack offer applies in the start that receives it.
+        Scene.Boot(beforeScene: () => PlayfabConnection.TitleData[GlobalSettings.VALUE_PACK_TEST] = "{\"packs\":[\"valuepack_first_discount\"]}");
+        Assert.Null(ValuePackManager.instance.GetValuePackBySku("valuepack.first"));
+        Assert.NotNull(ValuePackManager.instance.GetValuePackBySku("valuepack.first.discount"));
         var gems = Billing.GetProductWithSku("gems.first");
         Assert.Equal(200, gems.gems);
         Assert.Equal("gems.first", gems.product.definition.id);
@@ -74,6 +78,29 @@ public class StoreTests
         Engine.Run(0.5f);
         Assert.Equal(1950, Gems);
         Assert.Equal(300, Collection.GetObject<Resource>("resource_wood").Amount.Current);
+
+        FakeStore.Approve("valuepack.ninth.weak");
+        Billing.Purchase("valuepack.ninth.weak");
+        FakeStore.Approve("daily.medium");
+        Engine.Run(0.5f);
+        Billing.Purchase("daily.medium");
+        Engine.Run(0.5f);
+        Assert.Equal(5950, Gems);
+        Assert.Equal(300, Collection.GetObject<Resource>("resource_food").Amount.Current);
+        Assert.Equal(150, Collection.GetObject<Resource>("resource_stone").Amount.Current);
+
+        // Every product the store sells, approved and bought with empty stocks, gives the player items.
+        var products = (Dictionary<string, BillingProduct>)typeof(BillingManager).GetField("products", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Billing);
+        var items = Collection.GameData.Objects.Values.OfType<Item>().ToList();
+        Assert.Equal(35, products.Count);
+        foreach (var sku in products.Keys)
+        {
+            items.ForEach(i => i.Amount.Current = 0);
+            FakeStore.Approve(sku);
+            Billing.Purchase(sku);
+            Engine.Run(0.5f);
+            Assert.True(items.Sum(i => i.Amount.Current) > 0, sku);
+        }
     }
 
     [Fact]
