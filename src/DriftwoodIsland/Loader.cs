@@ -29,6 +29,7 @@ namespace DriftwoodIsland
 			GlobalSettings.ParsePlayfab(PlayfabConnection.TitleData);
 			AnalyticsManager.Init(Kongregate.Analytics.Instance);
 
+			Localization.Init();
 			Localization.SetLanguage(Localization.GetLocale());
 			Debug.Log("language: " + Localization.currentCode);
 

@@ -150,12 +150,23 @@ public class LocationTests
         bottle.EffectStart = start.AddMinutes(30);
         bottle.EffectEnd = start.AddMinutes(60);
         Assert.Equal(12.5f, quarry.Production(start, now).Current, 3);
+
+        // A reward person, unlocked, digs like anyone: 3 + 2 + 2.
+        var witch = Collection.GetObject<Person>("person_damsel_witch");
+        witch.Unlock();
+        witch.WorkStart = now.AddHours(-1);
+        witch.WorkEnd = now.AddHours(1);
+        quarry.Assignment.People.Add(witch);
+        Assert.Equal(7, quarry.Calculate(now).Current);
     }
 
     [Fact]
     public void LocksSealsAndAge()
     {
         Scene.Boot();
+        // The game data's open parts count as unlocked once, its locked ones as never.
+        Assert.False(Collection.GetObject<Explore>("explore_valley").Discover.IsSealed());
+        Assert.True(Collection.GetObject<Explore>("explore_waterfall").Search.IsSealed());
         var model = new Base { Lock = { State = true } };
         Assert.True(model.IsLocked() && model.IsSealed());
         model.Unlock();

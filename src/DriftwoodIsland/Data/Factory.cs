@@ -103,12 +103,14 @@ namespace DriftwoodIsland.Data
 					{
 						explore.Discover = new Discover { Amount = Amount(discover), Cost = Costs(discover, "cost"), DynamicCost = Modifiers(discover) };
 						explore.Discover.Lock.State = discover.GetAttribute("locked") == "true";
+						explore.Discover.Lock.Count = explore.Discover.Lock.State ? 0 : 1;
 					}
 					var search = node["search"];
 					if (search != null)
 					{
 						explore.Search = new Search { Parts = Costs(search, "part"), Cost = Costs(search, "cost"), DynamicCost = Modifiers(search), Duration = Duration(search) };
 						explore.Search.Lock.State = search.GetAttribute("locked") == "true";
+						explore.Search.Lock.Count = explore.Search.Lock.State ? 0 : 1;
 					}
 					return explore;
 				case "build":
