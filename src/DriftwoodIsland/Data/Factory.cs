@@ -24,8 +24,7 @@ namespace DriftwoodIsland.Data
 				{
 					model.Id = node.GetAttribute("id");
 					model.NameId = (int)Number(node, "name");
-					model.Lock.State = node.GetAttribute("locked") == "true";
-					model.Lock.Count = model.Lock.State ? 0 : 1;
+					SetLock(model, node);
 					content.Objects.Add(model.Id, model);
 				}
 			}
@@ -102,15 +101,13 @@ namespace DriftwoodIsland.Data
 					if (discover != null)
 					{
 						explore.Discover = new Discover { Amount = Amount(discover), Cost = Costs(discover, "cost"), DynamicCost = Modifiers(discover) };
-						explore.Discover.Lock.State = discover.GetAttribute("locked") == "true";
-						explore.Discover.Lock.Count = explore.Discover.Lock.State ? 0 : 1;
+						SetLock(explore.Discover, discover);
 					}
 					var search = node["search"];
 					if (search != null)
 					{
 						explore.Search = new Search { Parts = Costs(search, "part"), Cost = Costs(search, "cost"), DynamicCost = Modifiers(search), Duration = Duration(search) };
-						explore.Search.Lock.State = search.GetAttribute("locked") == "true";
-						explore.Search.Lock.Count = explore.Search.Lock.State ? 0 : 1;
+						SetLock(explore.Search, search);
 					}
 					return explore;
 				case "build":
@@ -136,6 +133,15 @@ namespace DriftwoodIsland.Data
 					return new ValuePack { Sku = node.GetAttribute("sku"), Gain = node["gain"] };
 			}
 			throw new FormatException("Unknown game data element: " + node.Name);
+		}
+
+		/// <summary>
+		/// Locked as the element says; an open object counts as unlocked once.
+		/// </summary>
+		static void SetLock(Base model, XmlElement node)
+		{
+			model.Lock.State = node.GetAttribute("locked") == "true";
+			model.Lock.Count = model.Lock.State ? 0 : 1;
 		}
 
 		T Item<T>(T item, XmlElement node) where T : Item
