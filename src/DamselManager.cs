@@ -73,6 +73,9 @@ public class DamselManager : MonoBehaviour
 		"story_damsel_riddle_3_return",
 
 		"story_damsel_riddle_4",
+		"story_damsel_riddle_4_return",
+
+		"story_damsel_riddle_5",
 		"story_damsel_riddle_5_return",
 
 		"story_damsel_riddle_6",
@@ -929,10 +932,14 @@ public class DamselManager : MonoBehaviour
 
 		IsleView = Instantiate(DamselIsland, Game.ExploreView.GetContent()).GetComponent<DamselIsleView>();
 
-		if (_data.isShownCastle)
+		if (_data.isCompleted)
 		{
 			// Island stage: at least 1 once the castle is shown, 0 while only teased, and 9 once
 			// completed.
+			IsleView.Init(9);
+		}
+		else if (_data.isShownCastle)
+		{
 			IsleView.Init(Mathf.Max(1, _data.currentStage));
 		}
 		else if (_data.isTeased && !_data.isShownCastle)
@@ -940,10 +947,7 @@ public class DamselManager : MonoBehaviour
 			IsleView.Init(0);
 
             onStageChange.Invoke(1);
-		} else if (_data.isCompleted)
-        {
-            IsleView.Init(9);
-        }
+		}
 
 		// Placed first among the explore content so it draws behind the other map items.
 		IsleView.rectTransform.SetAsFirstSibling();

@@ -141,6 +141,8 @@ public class DamselTests : IDisposable
         StoryManager.CreateStory("story_damsel_win", damsel, () => closed.Add("win"), 0, true);
         StoryManager.CreateStory("story_damsel_riddle_2", damsel, () => closed.Add("fixed"), 0, false);
         StoryManager.CreateStory("story_damsel_riddle_3", Get("explore_valley"), () => closed.Add("valley"), 0, true);
+        StoryManager.CreateStory("story_damsel_riddle_4_return", Get(Quarries[0]), () => closed.Add("quarry"), 0, false);
+        StoryManager.CreateStory("story_damsel_riddle_5", damsel, () => closed.Add("fifth"), 0, false);
         Engine.Run(0.5f);
         Assert.Empty(closed);
 
@@ -155,7 +157,8 @@ public class DamselTests : IDisposable
         Assert.Equal(2, Logged("story story_damsel_fail at explore_damsel"));
         Assert.Equal(2, Logged("story story_damsel_intro_retry at explore_damsel"));
         // The reset destroyed the window's riddles and took them off the map; the reward stays.
-        Assert.Equal(new[] { "riddle", "fixed", "valley" }, closed);
+        Assert.Equal(new[] { "riddle", "fixed", "valley", "quarry", "fifth" }, closed);
+        Assert.False(Get(Quarries[0]).HasStories());
         Assert.Equal(new[] { "story_damsel_fail", "story_damsel_intro_retry", "story_damsel_win" }, damsel.Stories.Select(story => story.Id).OrderBy(id => id));
     }
 
@@ -194,12 +197,14 @@ public class DamselTests : IDisposable
 
         // Completed by the riddles, saved, and no reward person unlocked after a restart.
         Boot();
+        Damsel.CastleWasShown();
         for (int stage = 0; stage < 9; stage++)
             Damsel.IsleView.SolveRiddle();
         Engine.Run(0.5f);
         Boot();
         Engine.Run(1f);
         Assert.Equal(1, Logged("story story_damsel_win at explore_waterfall"));
+        Assert.Equal(9, Damsel.IsleView.currentStage);
         Assert.Equal(DamselStateType.Finished, Damsel.GetCurrentState());
     }
 }
