@@ -78,8 +78,10 @@ public class LocationTests
         var waterfall = Collection.GetObject<Explore>("explore_waterfall");
         waterfall.Search.Unlock();
         Assert.True(waterfall.CanPay());
-        Collection.World.UseParts = false;
+        waterfall.Search.Parts[0].Current = 0;
         Assert.False(waterfall.CanPay());
+        Collection.World.UseParts = false;
+        Assert.True(waterfall.CanPay());
 
         var beach = Collection.GetObject<Forage>("forage_beach");
         Assert.True(beach.HasConsumables());
@@ -157,6 +159,8 @@ public class LocationTests
         witch.WorkStart = now.AddHours(-1);
         witch.WorkEnd = now.AddHours(1);
         quarry.Assignment.People.Add(witch);
+        Assert.Equal(7, quarry.Calculate(now).Current);
+        Collection.World.BottleEffect = null;
         Assert.Equal(7, quarry.Calculate(now).Current);
     }
 

@@ -349,8 +349,9 @@ namespace DriftwoodIsland.Logic
 			Explore explore = location as Explore;
 			if (explore != null)
 			{
-				// An Explore in search mode can only be paid for when the world allows parts.
-				if (explore.IsSearch() && !Collection.World.UseParts)
+				// In a world with parts, an Explore in search mode can only be paid for while it has
+				// parts left to find.
+				if (explore.IsSearch() && Collection.World.UseParts && !explore.HasAvailableParts())
 				{
 					return false;
 				}
@@ -488,7 +489,7 @@ namespace DriftwoodIsland.Logic
 			}
 
 			//Bottle Influence
-			delta.Current = delta.Current * ((Collection.World.BottleEffect.IsActive(time)) ? 2.0f : 1.0f);
+			delta.Current = delta.Current * ((Collection.World.BottleEffect != null && Collection.World.BottleEffect.IsActive(time)) ? 2.0f : 1.0f);
 
 			return delta;
 		}
