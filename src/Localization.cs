@@ -5,8 +5,8 @@ using System.IO;
 using DriftwoodIsland.Data;
 
 /// <summary>
-/// Holds the current language's texts and English texts kept as the fallback. Get fills the English
-/// texts on first use.
+/// Holds the current language's texts and English texts kept as the fallback. Get or SetLanguage fills
+/// the English texts on first use.
 /// </summary>
 public static class Localization
 {
@@ -145,7 +145,7 @@ public static class Localization
                 }
             };
 
-        _currentCode = LANGUAGE_ENGLISH;
+        if (_currentCode == null) _currentCode = LANGUAGE_ENGLISH;
 
         currentVersion = GetVersion();
 
@@ -299,6 +299,9 @@ public static class Localization
 
         Debug.Log("loading language " + CODE);
 
+        if (textsDefault == null)
+            Init();
+
         var lang = LoadLanguage(CODE);
         // On failure the previous language stays active and listeners are not notified.
         if (lang == null) return;
@@ -306,7 +309,7 @@ public static class Localization
         texts = lang;
         _currentCode = CODE;
 
-        // Dropping the English texts makes the next Get run Init and reload them.
+        // Dropping the English texts makes the next Get or SetLanguage run Init and reload them.
         if (FORCE_RELOAD && CODE == LANGUAGE_ENGLISH)
             textsDefault = null;
 

@@ -52,6 +52,12 @@ public class Localize : UIBehaviour
         UpdateTexts();
     }
 
+    protected override void OnDestroy()
+    {
+        base.OnDestroy();
+        Localization.OnUpdate.RemoveListener(UpdateTexts);
+    }
+
     private void UpdateTexts()
     {
         if (translationId > 0)

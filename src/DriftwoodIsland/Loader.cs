@@ -29,7 +29,6 @@ namespace DriftwoodIsland
 			GlobalSettings.ParsePlayfab(PlayfabConnection.TitleData);
 			AnalyticsManager.Init(Kongregate.Analytics.Instance);
 
-			Localization.Init();
 			Localization.SetLanguage(Localization.GetLocale());
 			Debug.Log("language: " + Localization.currentCode);
 

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's object model and player loop: GameObjects with components, the
-// magic methods (Awake, OnEnable, Start, Update) called by name, coroutines and simulated time.
+// magic methods (Awake, OnEnable, Start, Update, OnDestroy) called by name, coroutines and simulated time.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -171,7 +171,7 @@ namespace UnityEngine
 
     /// <summary>
     /// The stand-in's own driver. Run plays frames of simulated time (FrameSeconds each), Reset
-    /// drops the scene, the time and the loaded PlayerPrefs as a new start of the program would,
+    /// drops the scene (calling its behaviours' OnDestroy), the time and the loaded PlayerPrefs as a new start of the program would,
     /// and DataRoot holds persistentDataPath and temporaryCachePath.
     /// </summary>
     public static class Engine
@@ -192,6 +192,8 @@ namespace UnityEngine
 
         public static void Reset()
         {
+            foreach (var behaviour in objects.SelectMany(o => o.components.OfType<MonoBehaviour>()).ToList())
+                Call(behaviour, "OnDestroy");
             objects.Clear();
             starting.Clear();
             routines.Clear();

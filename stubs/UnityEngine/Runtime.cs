@@ -260,6 +260,7 @@ namespace UnityEngine.EventSystems
         protected virtual void Awake() { }
         protected virtual void OnEnable() { }
         protected virtual void Start() { }
+        protected virtual void OnDestroy() { }
     }
 }
 

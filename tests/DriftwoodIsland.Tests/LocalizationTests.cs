@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Reflection;
 using DriftwoodIsland.Data;
 using Localizations;
 using ProtoBuf;
@@ -54,6 +55,11 @@ public class LocalizationTests
 
         title.GetComponent<Localize>().SetText(1003);
         Assert.Equal("Holz", title.text);
+
+        // The scene is gone: its label no longer follows the language.
+        Engine.Reset();
+        Localization.SetLanguage("en");
+        Assert.Equal("Holz", title.text);
     }
 
     [Theory]
@@ -70,6 +76,9 @@ public class LocalizationTests
         for (int i = 0; i < entries; i++)
             texts.Entries[1003] = "Treibholz";
         File.WriteAllBytes(path, version == null ? new byte[] { 200, 1, 2 } : Lzf(texts));
+        // A new process where no text was asked for before the language is set.
+        foreach (var field in new[] { "serializer", "texts", "textsDefault", "_currentCode" })
+            typeof(Localization).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 
         Localization.SetLanguage("de", true);
 
