@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine's object model and player loop: GameObjects with components, the
-// magic methods (Awake, OnEnable, Start, Update, OnDestroy) called by name, coroutines and simulated time.
+// magic methods (Awake, OnEnable, Start, Update, OnDestroy) called by name, coroutines and
+// simulated time.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -171,8 +172,9 @@ namespace UnityEngine
 
     /// <summary>
     /// The stand-in's own driver. Run plays frames of simulated time (FrameSeconds each), Reset
-    /// drops the scene (calling its behaviours' OnDestroy), the time and the loaded PlayerPrefs as a new start of the program would,
-    /// and DataRoot holds persistentDataPath and temporaryCachePath.
+    /// drops the scene (calling its behaviours' OnDestroy), the time and the loaded PlayerPrefs as
+    /// a new start of the program would, and DataRoot holds persistentDataPath and
+    /// temporaryCachePath.
     /// </summary>
     public static class Engine
     {
@@ -192,7 +194,7 @@ namespace UnityEngine
 
         public static void Reset()
         {
-            foreach (var behaviour in objects.SelectMany(o => o.components.OfType<MonoBehaviour>()).ToList())
+            foreach (var behaviour in Behaviours())
                 Call(behaviour, "OnDestroy");
             objects.Clear();
             starting.Clear();
@@ -220,13 +222,18 @@ namespace UnityEngine
             foreach (var behaviour in toStart)
                 if (Call(behaviour, "Start") is IEnumerator routine)
                     behaviour.StartCoroutine(routine);
-            foreach (var behaviour in objects.ToList().SelectMany(o => o.components.OfType<MonoBehaviour>()).ToList())
+            foreach (var behaviour in Behaviours())
                 if (!starting.Contains(behaviour))
                     Call(behaviour, "Update");
             foreach (var coroutine in routinesThisFrame)
                 if (!coroutine.done && coroutine.ready())
                     Advance(coroutine);
             routines.RemoveAll(c => c.done);
+        }
+
+        static List<MonoBehaviour> Behaviours()
+        {
+            return objects.SelectMany(o => o.components.OfType<MonoBehaviour>()).ToList();
         }
 
         internal static Coroutine StartRoutine(MonoBehaviour owner, IEnumerator routine, string method)

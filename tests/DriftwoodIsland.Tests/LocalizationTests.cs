@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Reflection;
 using DriftwoodIsland.Data;
 using Localizations;
 using ProtoBuf;
@@ -78,7 +77,7 @@ public class LocalizationTests
         File.WriteAllBytes(path, version == null ? new byte[] { 200, 1, 2 } : Lzf(texts));
         // A new process where no text was asked for before the language is set.
         foreach (var field in new[] { "serializer", "texts", "textsDefault", "_currentCode" })
-            typeof(Localization).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            Scene.Static(typeof(Localization), field).SetValue(null, null);
 
         Localization.SetLanguage("de", true);
 

@@ -60,7 +60,7 @@ public static class Scene
         return title;
     }
 
-    static FieldInfo Static(Type type, string name)
+    public static FieldInfo Static(Type type, string name)
     {
         return type.GetField(name, BindingFlags.NonPublic | BindingFlags.Static);
     }
