@@ -11,7 +11,7 @@ namespace DriftwoodIsland.Logic
         /// </summary>
         public override string ToString()
         {
-            string s = string.Format("[CheckInfo]", new object[0]) + "\n";
+            string s = "[CheckInfo]\n";
             s += string.Format("canTrigger: {0}\n", canTrigger);
             s += string.Format("progress: {0}\n", progress);
             return s;
@@ -31,7 +31,7 @@ namespace DriftwoodIsland.Logic
 
         public override string ToString()
         {
-            string s = string.Format("[RangeCheck]", new object[0]) + "\n";
+            string s = "[RangeCheck]\n";
             s += string.Format("check: {0}\n", check);
             s += string.Format("target: {0}\n", target);
             s += string.Format("less: {0}\n", less);
