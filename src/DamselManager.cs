@@ -58,7 +58,7 @@ public class DamselManager : MonoBehaviour
     /// Every story here is destroyed and removed from the damsel and quarry explores on each reset,
     /// so a new window starts with no leftover riddle or quarry stories.
     /// </summary>
-    private System.Collections.Generic.List<string> damselStoryIds = new System.Collections.Generic.List<string>()
+    private List<string> damselStoryIds = new List<string>()
 	{
 		"story_damsel_start",
 		"story_damsel_start_retry",
@@ -246,14 +246,14 @@ public class DamselManager : MonoBehaviour
     {
         if (forceUpdate)
         {
-            string damselSettingsString = GlobalSettings.GetString("damselEventSettings", null);
+            string damselSettingsString = GlobalSettings.GetString(GlobalSettings.DAMSEL_SETTINGS, null);
             try
             {
                 _settings = JsonUtility.FromJson<DamselSettings>(damselSettingsString);
             }
             catch (Exception e)
             {
-                UnityEngine.Debug.LogException(e);
+                Debug.LogException(e);
                 _settings = new DamselSettings();
             } 
             
@@ -888,18 +888,18 @@ public class DamselManager : MonoBehaviour
 
 		string dataString = JsonUtility.ToJson(_data);
 
-        DamselData _dataTest = null;
+        DamselData dataTest = null;
 
         try
         {
-            _dataTest = JsonUtility.FromJson<DamselData>(dataString);
+            dataTest = JsonUtility.FromJson<DamselData>(dataString);
         }
         catch (Exception e)
         {
-            _dataTest = null;
+            dataTest = null;
         }
         
-        if (_dataTest == null) return;
+        if (dataTest == null) return;
 
         if (Hourglass.IsEnforced)
         {
@@ -908,18 +908,18 @@ public class DamselManager : MonoBehaviour
 
         string settingsString = JsonUtility.ToJson(_settings);
 
-        DamselSettings _settingsTest = null;
+        DamselSettings settingsTest = null;
 
         try
         {
-            _settingsTest = JsonUtility.FromJson<DamselSettings>(settingsString);
+            settingsTest = JsonUtility.FromJson<DamselSettings>(settingsString);
         }
         catch (Exception e)
         {
-            _settingsTest = null;
+            settingsTest = null;
         }
         
-        if (_settingsTest == null) return;
+        if (settingsTest == null) return;
 
         Collection.TrySetString(SETTINGS_LOCAL, settingsString);
 
@@ -960,16 +960,15 @@ public class DamselManager : MonoBehaviour
             foreach (Explore exp in quarryExplores)
             {
 
-                bool blck = exp.IsBlacklisted();
-                bool _state = state;
+                bool isBlacklisted = exp.IsBlacklisted();
 
                 // Blacklist is called only when the current flag differs from the requested one.
                 // Hiding a quarry also cancels any work on it.
                 if (exp != null)
-                if (blck || _state)
-                if (!blck || !_state)
+                if (isBlacklisted || state)
+                if (!isBlacklisted || !state)
                 {
-                    exp.Blacklist(_state);
+                    exp.Blacklist(state);
                     if (state)
                     {
                         Work.Cancel(exp);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 [Serializable]
@@ -22,7 +23,7 @@ public class DamselCommonSettings
     public string storyOfflineId = "story_damsel_offline";
 
     [Header("Unlock list")]
-    public System.Collections.Generic.List<string> unlockList = new System.Collections.Generic.List<string>()
+    public List<string> unlockList = new List<string>()
 	{
 		"explore_marble_short",
 		"explore_marble_manual",
@@ -30,7 +31,7 @@ public class DamselCommonSettings
 	};
 
     [Header("Reward list")]
-    public System.Collections.Generic.List<string> rewardList = new System.Collections.Generic.List<string>()
+    public List<string> rewardList = new List<string>()
 	{
 		"person_damsel_witch",
 		"person_damsel_princess"
