@@ -114,8 +114,7 @@ namespace DriftwoodIsland.Logic
 		#region Get
 		public ShopItem GetBySku(string id)
 		{
-			string SKU = id;
-			if(string.IsNullOrEmpty(SKU))
+			if(string.IsNullOrEmpty(id))
 			{
 				return null;
 			}
@@ -187,7 +186,7 @@ namespace DriftwoodIsland.Logic
 			return closestGain;
 		}
 
-		private List<ShopCostGain> FindByGainId(DriftwoodIsland.Data.Base obj)
+		private List<ShopCostGain> FindByGainId(Base obj)
 		{
 			List<ShopCostGain> costGains = new List<ShopCostGain>();
 			foreach (var keyValue in shopItemToCostGain)
@@ -201,7 +200,7 @@ namespace DriftwoodIsland.Logic
 			return costGains;
 		}
 
-		private List<ShopCostGain> FindByCostId(DriftwoodIsland.Data.Base obj)
+		private List<ShopCostGain> FindByCostId(Base obj)
 		{
 			List<ShopCostGain> costGains = new List<ShopCostGain>();
 			foreach (var keyValue in shopItemToCostGain)
@@ -215,10 +214,10 @@ namespace DriftwoodIsland.Logic
 			return costGains;
 		}
 
-		public ShopCostGain GetCostGainForObject(DriftwoodIsland.Data.Base obj)
+		public ShopCostGain GetCostGainForObject(Base obj)
 		{
-			List<ShopCostGain> celementCostGains = FindByGainId(obj);
-			return celementCostGains.Count > 0 ? celementCostGains[0] : null;
+			List<ShopCostGain> costGains = FindByGainId(obj);
+			return costGains.Count > 0 ? costGains[0] : null;
 		}
 
 		/// <summary>
@@ -228,12 +227,12 @@ namespace DriftwoodIsland.Logic
 		public ShopCostGain GetClosestGemIAP(float gems)
 		{
 			var gemModel = Collection.GetObject<Resource>("resource_gem");
-			List<ShopCostGain> celementCostGains = FindByGainId(gemModel);
+			List<ShopCostGain> costGains = FindByGainId(gemModel);
 			
 			float minValue = float.MaxValue;
 			float currentValue = 0f;
 			ShopCostGain closestCostGain = null;
-			foreach(var gemCostGain in celementCostGains)
+			foreach(var gemCostGain in costGains)
 			{
 				if(gemCostGain != null && gemCostGain.ShopItem != null && Loader.Instance !=null && GlobalSettings.shopItemsHide != null && GlobalSettings.shopItemsHide.Contains(gemCostGain.ShopItem.Id))
 					continue;
@@ -328,9 +327,8 @@ namespace DriftwoodIsland.Logic
 				purchaseParams["tinkerisland_id"] = PRODUCT.sku;
 				
 				Facebook.Unity.FB.LogPurchase((float)PRODUCT.product.metadata.localizedPrice, PRODUCT.product.metadata.isoCurrencyCode, purchaseParams);
-				string SKU = PRODUCT.sku;
 
-				var packData = ValuePackManager.instance.GetValuePackBySku(SKU);
+				var packData = ValuePackManager.instance.GetValuePackBySku(PRODUCT.sku);
 				if(packData != null)
 				{
 					ValuePackManager.instance.OnPurchase(SUCCESS, packData);
@@ -395,10 +393,10 @@ namespace DriftwoodIsland.Logic
 								EnergyModifier energyModifier = modifier as EnergyModifier;
 								// The modifier node's XML is used as a filter against origin. Only
 								// matched Person objects receive the energy or skill change.
-								var energyModifiers = Filter.Parse(gainStr, costGain.origin);
-								for (int l = 0; l < energyModifiers.Count; l++)
+								var targets = Filter.Parse(gainStr, costGain.origin);
+								for (int i = 0; i < targets.Count; i++)
 								{
-									Person person = energyModifiers[l] as Person;
+									Person person = targets[i] as Person;
 									if (person != null)
 									{
 										person.Add(energyModifier, false);
@@ -410,10 +408,10 @@ namespace DriftwoodIsland.Logic
 							{
 								gainStr = Collection.Factory.CreateXmlString(xmlNode);
 								SkillModifier skillModifier = modifier as SkillModifier;
-								var skillModifiers = Filter.Parse(gainStr, costGain.origin);
-								for (int m = 0; m < skillModifiers.Count; m++)
+								var targets = Filter.Parse(gainStr, costGain.origin);
+								for (int i = 0; i < targets.Count; i++)
 								{
-									Person person = skillModifiers[m] as Person;
+									Person person = targets[i] as Person;
 									if (person != null)
 									{
 										person.Add(skillModifier);
@@ -681,7 +679,7 @@ namespace DriftwoodIsland.Logic
 			{
 				tierLevel = 1;
 			}
-			float tierPercent = (float)tierLevel / (float)maxLevel;
+			float tierPercent = (float)tierLevel / maxLevel;
 			// A build whose only tier is 1 would give 1/1 = 100%. Pinning it to 30% keeps
 			// single-tier builds priced like low tiers.
 			if(tierLevel == maxLevel && tierLevel == 1)
@@ -759,7 +757,6 @@ namespace DriftwoodIsland.Logic
 		/// </summary>
 		public ItemModifier Requires (ItemModifier modifier)
 		{
-			ItemModifier costModifier = null;
 			Resource resource = modifier.Item as Resource;
 			if (resource != null && resource.Id == "resource_gem")
 			{
@@ -768,8 +765,7 @@ namespace DriftwoodIsland.Logic
 
 			if (resource != null)
 			{
-				costModifier = CalculateCost(modifier);
-				return costModifier;
+				return CalculateCost(modifier);
 			}
 			
 			Part part = modifier.Item as Part;
@@ -850,7 +846,7 @@ namespace DriftwoodIsland.Logic
 					}
 				}
 			}
-			Queue<ItemModifier> list = new Queue<ItemModifier>();
+			Queue<ItemModifier> queue = new Queue<ItemModifier>();
 			ItemModifier first = null;
 			// Walks the layers from deepest to shallowest and merges equal items into one entry.
 			// Gem costs from the input are folded into the first gem entry, so all gem spending
@@ -865,13 +861,13 @@ namespace DriftwoodIsland.Logic
 					{
 						first = new ItemModifier();
 						first.Item = step[step.Count - 1].Item;
-						list.Enqueue(first);
+						queue.Enqueue(first);
 					}
 					else if(gemList.Count > 0)
 					{
 						first = new ItemModifier();
 						first.Item = Collection.GetObject<Resource>("resource_gem");
-						list.Enqueue(first);
+						queue.Enqueue(first);
 					}
 					
 					if(first != null && gemList.Count > 0)
@@ -919,7 +915,7 @@ namespace DriftwoodIsland.Logic
 				}
 			}
 			inputStack.Clear();
-			return list;
+			return queue;
 		}
 		
 		/// <summary>
@@ -1238,7 +1234,7 @@ namespace DriftwoodIsland.Logic
 			max = Mathf.Max(min, max);
 			// Raising the roll to the exponent skews results toward min. With exponent 4, half the
 			// rolls land below min + 6.25% of the span.
-			result.Current = Mathf.RoundToInt(min + ((max - min) * Mathf.Pow(UnityEngine.Random.value, (float)Mathf.Clamp(exponent, 0, 100))));
+			result.Current = Mathf.RoundToInt(min + ((max - min) * Mathf.Pow(UnityEngine.Random.value, Mathf.Clamp(exponent, 0, 100))));
 			return result;
 		}
 		#endregion
