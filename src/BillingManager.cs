@@ -766,19 +766,19 @@ public class BillingManager : MonoBehaviour, IStoreListener
         if (!IsInitialized)
             return;
 
-        var sProduct = GetProductWithSku(SKU);
+        var billingProduct = GetProductWithSku(SKU);
 
-        if (_purchasing != null || sProduct == null || sProduct.product == null || !sProduct.product.availableToPurchase)
+        if (_purchasing != null || billingProduct == null || billingProduct.product == null || !billingProduct.product.availableToPurchase)
         {
             _purchasing = null;
             return;
         }
 
-        _purchasing = sProduct;
+        _purchasing = billingProduct;
         KongregateConnection connection = SocialManager.GetConnection<KongregateConnection>();
 
         if (connection != null)
-            connection.Purchase(sProduct);
+            connection.Purchase(billingProduct);
 
         controller.InitiatePurchase(_purchasing.sku);
     }
@@ -789,9 +789,9 @@ public class BillingManager : MonoBehaviour, IStoreListener
 
         if (connection != null)
         {
-            var productProd = GetBillingProduct(EVENT.purchasedProduct);
+            var billingProduct = GetBillingProduct(EVENT.purchasedProduct);
 
-            if (productProd != null)
+            if (billingProduct != null)
             {
                 pendingPurchases[EVENT.purchasedProduct.transactionID] = EVENT.purchasedProduct;
                 Dictionary<string, object> storeSpecificData = Json.Deserialize(EVENT.purchasedProduct.receipt) as Dictionary<string, object>;

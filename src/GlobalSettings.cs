@@ -407,8 +407,7 @@ public class GlobalSettings
         {
             // Falls back to DEFAULT_SCENARIO only if the key was never added. Load always adds
             // this key, so a null read from PlayerPrefs comes back as null.
-            var tmp = GetString(SCENARIO_GROUP_ID, DEFAULT_SCENARIO);
-            return tmp;
+            return GetString(SCENARIO_GROUP_ID, DEFAULT_SCENARIO);
         }
     }
 
@@ -452,9 +451,7 @@ public class GlobalSettings
         UpdateString(XMAS_REWARDS, PlayerPrefs.GetString(XMAS_REWARDS, null));
         UpdateString(DAMSEL_SETTINGS, PlayerPrefs.GetString(DAMSEL_SETTINGS, null));
 
-        string value = null;
-
-        value = GetString(SHOP_ITEMS_HIDE, "gem_shop_item_2,gem_shop_item_1,gem_shop_item_disc_05,gem_shop_item_disc_10,gem_shop_item_disc_20");
+        string value = GetString(SHOP_ITEMS_HIDE, "gem_shop_item_2,gem_shop_item_1,gem_shop_item_disc_05,gem_shop_item_disc_10,gem_shop_item_disc_20");
         // The three discount items are always hidden, whatever the stored list says. The stored
         // list can only add entries. Splitting keeps empty segments ("a,,b" adds ""), and the set
         // drops duplicates.
@@ -515,8 +512,8 @@ public class GlobalSettings
         {
             return;
         }
-        var playFab = string.Join(",", System.Array.ConvertAll(valuesPlayfab, Convert.ToString));
-        var swrve = string.Join(",", System.Array.ConvertAll(valuesSwrve, Convert.ToString));
+        var playFab = string.Join(",", Array.ConvertAll(valuesPlayfab, Convert.ToString));
+        var swrve = string.Join(",", Array.ConvertAll(valuesSwrve, Convert.ToString));
         abTest = new string(valuesABTest);
         SetString(PLAYFAB, playFab);
         SetString(SWERVE, swrve);
