@@ -283,7 +283,7 @@ public static class Localization
     {
         string NEW_CODE = LANGUAGE_ENGLISH;
 
-        List<string> keys = languages.Keys.ToList<string>();
+        List<string> keys = languages.Keys.ToList();
         if (!string.IsNullOrEmpty(CODE) && keys.Contains(CODE))
             NEW_CODE = CODE;
         return NEW_CODE;
@@ -333,9 +333,9 @@ public static class Localization
         // together with a non-English code. An empty or missing translation falls back to English.
         if (_currentCode != LANGUAGE_ENGLISH && texts.Entries.ContainsKey(KEY))
         {
-            string _localized_text = texts.Entries[KEY];
-            if (!string.IsNullOrEmpty(_localized_text))
-                return _localized_text;
+            string localizedText = texts.Entries[KEY];
+            if (!string.IsNullOrEmpty(localizedText))
+                return localizedText;
         }
         // Returns "NA" when English has no entry for the key.
         if (!textsDefault.Entries.ContainsKey(KEY))
