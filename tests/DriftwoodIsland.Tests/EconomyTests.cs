@@ -4,7 +4,6 @@ using System.Linq;
 using DriftwoodIsland;
 using DriftwoodIsland.Data;
 using DriftwoodIsland.Logic;
-using Kongregate;
 using UnityEngine;
 using Xunit;
 
@@ -14,26 +13,11 @@ public class EconomyTests
     static Item Get(string id) { return Collection.GetObject<Item>(id); }
     static ItemModifier Mod(string id, float current) { return new ItemModifier { Item = Get(id), Current = current }; }
 
-    /// <summary>
-    /// Analytics resources as "resource.attribute", value pairs.
-    /// </summary>
-    static void Settings(params object[] pairs)
-    {
-        var resources = new Dictionary<string, Dictionary<string, string>>();
-        for (int i = 0; i < pairs.Length; i += 2)
-        {
-            var key = ((string)pairs[i]).Split('.');
-            if (!resources.ContainsKey(key[0])) resources[key[0]] = new Dictionary<string, string>();
-            resources[key[0]][key[1]] = pairs[i + 1].ToString();
-        }
-        Analytics.Instance.SetResources(resources);
-    }
-
     [Fact]
     public void GemPricesFollowTheRangesWeightAndTag()
     {
         Scene.Boot();
-        Settings("resource_conversion.resource_range_1", 100, "resource_conversion.resource_range_2", 1000,
+        Scene.Settings("resource_conversion.resource_range_1", 100, "resource_conversion.resource_range_2", 1000,
             "resource_conversion.gem_range_1", 5, "resource_conversion.gem_range_2", 50, "resource_factors.factor_wood", 50);
         var cost = Shop.CalculateCost(Mod("resource_wood", -550));
         Assert.Equal("resource_gem", cost.Item.Id);
@@ -87,7 +71,7 @@ public class EconomyTests
     public void RushTiersAndHalfCost()
     {
         Scene.Boot();
-        Settings("rush.range_1", 60, "rush.range_2", 600, "rush.range_3", 3600, "rush.factor_1", 3, "rush.factor_2", 2, "rush.factor_3", 1);
+        Scene.Settings("rush.range_1", 60, "rush.range_2", 600, "rush.range_3", 3600, "rush.factor_1", 3, "rush.factor_2", 2, "rush.factor_3", 1);
         Assert.Equal(-3, Shop.CalculateRushCost(4000).Current);
         Assert.Equal(new float[] { 0, -1, -1, -3 }, new[] { 60, 61, 600, 3600 }.Select(d => Shop.CalculateRushCost(d).Current));
 
@@ -110,7 +94,7 @@ public class EconomyTests
     public void InstantBuyPricesTimeAlongTheCurveWithinClamps()
     {
         Scene.Boot();
-        Settings("rush.range_1", 60, "rush.range_2", 600, "rush.range_3", 3600, "rush.factor_1", 3, "rush.factor_2", 2, "rush.factor_3", 1);
+        Scene.Settings("rush.range_1", 60, "rush.range_2", 600, "rush.range_3", 3600, "rush.factor_1", 3, "rush.factor_2", 2, "rush.factor_3", 1);
         GlobalSettings.ParsePlayfab(new Dictionary<string, string> { { "instantBuy", "{\"factor\": 2, \"min\": 1, \"max\": 41}" } });
         // The top tier reads the curve at 1: 14400 s × 300 left / 41 = 105366 s of rush, priced
         // 101766 + 2 × 3000 + 3 × 540 = 109386, × 2 / 6000 = 37 gems, doubled.

@@ -60,6 +60,21 @@ public static class Scene
         return title;
     }
 
+    /// <summary>
+    /// Hands the analytics stand-in its resources as "resource.attribute", value pairs.
+    /// </summary>
+    public static void Settings(params object[] pairs)
+    {
+        var resources = new Dictionary<string, Dictionary<string, string>>();
+        for (int i = 0; i < pairs.Length; i += 2)
+        {
+            var key = ((string)pairs[i]).Split('.');
+            if (!resources.ContainsKey(key[0])) resources[key[0]] = new Dictionary<string, string>();
+            resources[key[0]][key[1]] = pairs[i + 1].ToString();
+        }
+        Analytics.Instance.SetResources(resources);
+    }
+
     public static FieldInfo Static(Type type, string name)
     {
         return type.GetField(name, BindingFlags.NonPublic | BindingFlags.Static);

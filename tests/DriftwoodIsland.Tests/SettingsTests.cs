@@ -7,14 +7,6 @@ using Category = GlobalSettings.Category;
 
 public class SettingsTests
 {
-    static Dictionary<string, Dictionary<string, string>> Resources(string resource, params string[] attributes)
-    {
-        var values = new Dictionary<string, string>();
-        for (int i = 0; i < attributes.Length; i += 2)
-            values[attributes[i]] = attributes[i + 1];
-        return new Dictionary<string, Dictionary<string, string>> { { resource, values } };
-    }
-
     [Fact]
     public void PlayfabTitleDataReachesValuesAndDisk()
     {
@@ -59,9 +51,7 @@ public class SettingsTests
         Scene.Boot(root);
         Assert.Equal(40, GlobalSettings.GetValue(Category.RUSH_CONFIRM_THRESHOLD));
 
-        var resources = Resources("rush", "threshold", "12", "version", "b");
-        resources["scenario_two"] = new Dictionary<string, string> { { "tag", "winter" } };
-        Analytics.Instance.SetResources(resources);
+        Scene.Settings("rush.threshold", 12, "rush.version", "b", "scenario_two.tag", "winter");
         Assert.Equal(12, GlobalSettings.GetValue(Category.RUSH_CONFIRM_THRESHOLD));
         Assert.Equal('b', GlobalSettings.AbTest[(int)GlobalSettings.SwrveResourceId.RUSH]);
         Assert.Equal('x', GlobalSettings.AbTest[(int)GlobalSettings.SwrveResourceId.GARDEN]);
@@ -75,7 +65,7 @@ public class SettingsTests
         Scene.Boot(root);
         Assert.Equal(12, GlobalSettings.GetValue(Category.RUSH_CONFIRM_THRESHOLD));
 
-        Analytics.Instance.SetResources(Resources("rush", "version", "c"));
+        Scene.Settings("rush.version", "c");
         Assert.Equal(26, GlobalSettings.GetValue(Category.RUSH_CONFIRM_THRESHOLD));
         Assert.Equal(GlobalSettings.DEFAULT_SCENARIO, GlobalSettings.ScenarioGroupId);
     }
